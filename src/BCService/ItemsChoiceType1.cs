@@ -1,0 +1,16 @@
+namespace Dalrodex.BankConnect.Communication.BCService {
+    
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.8.3761.0")]
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.w3.org/2000/09/xmldsig#", IncludeInSchema=false)]
+    public enum ItemsChoiceType1 {
+        
+        [System.Xml.Serialization.XmlEnumAttribute("##any:")]
+        Item,
+        
+        PGPKeyID,
+        
+        PGPKeyPacket,
+    }
+}
