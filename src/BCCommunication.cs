@@ -31,6 +31,7 @@ using Org.BouncyCastle.Pkcs;
 using System.IO.Compression;
 using System.Runtime.InteropServices;
 using Dalrodex.BankConnect.Communication.BCService;
+using EncryptedData = System.Security.Cryptography.Xml.EncryptedData;
 
 namespace Dalrodex.BankConnect.Communication
 {
@@ -40,7 +41,7 @@ namespace Dalrodex.BankConnect.Communication
     public class BCCommunication : IBCCommunication
     {
         private string internalEndToEndId = string.Empty;
-        private readonly string endPoint = "https://bankconnectservices.dk/2019/04/04/services/CorporateService";
+        private readonly string endPoint = Properties.Settings.Default.EndPoint;
 
         /// <summary>
         /// COM exposed version of the GetBankCertificate method
@@ -1405,9 +1406,9 @@ namespace Dalrodex.BankConnect.Communication
             // Get certificates from the store to it throws the correct error code
             X509Store storeMy = new X509Store(StoreName.My, StoreLocation.CurrentUser);
             storeMy.Open(OpenFlags.ReadWrite);
-            // The collection is taken while the store is open and stays usable after Close, so
-            // both searches run on it.
-            X509Certificate2Collection certCol = storeMy.Certificates;
+            // A copy of the collection is taken while the store is open, so that it stays usable
+            // after Close (Mono clears the store's own collection on Close) and both searches run on it.
+            X509Certificate2Collection certCol = new X509Certificate2Collection(storeMy.Certificates);
 
             // Find Bank cert
             X509Certificate2Collection bankCol = certCol.Find(X509FindType.FindBySerialNumber, serialBankCertificate, false);

@@ -1,0 +1,26 @@
+namespace Dalrodex.BankConnect.Communication.BCService {
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.ServiceModel.MessageContractAttribute(IsWrapped=false)]
+    public class transferPaymentsResponse {
+        
+        [System.ServiceModel.MessageHeaderAttribute(Namespace="http://bankconnect.dk/schema/2014")]
+        public technicalAddress technicalAddress;
+        
+        [System.ServiceModel.MessageHeaderAttribute(Namespace="http://bankconnect.dk/schema/2014")]
+        public ServiceHeader serviceHeader;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://bankconnect.dk/schema/2014", Order=0)]
+        public transferPaymentResponse transferPaymentResponse;
+        
+        public transferPaymentsResponse() {
+        }
+        
+        public transferPaymentsResponse(technicalAddress technicalAddress, ServiceHeader serviceHeader, transferPaymentResponse transferPaymentResponse) {
+            this.technicalAddress = technicalAddress;
+            this.serviceHeader = serviceHeader;
+            this.transferPaymentResponse = transferPaymentResponse;
+        }
+    }
+}
