@@ -35,7 +35,7 @@ public class Bank
         });
         Tls = LoadOrMake("tls.pfx", () =>
         {
-            var request = new CertificateRequest("CN=localhost", RSA.Create(2048), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            var request = new CertificateRequest("CN=localhost, OU=" + Guid.NewGuid().ToString("N"), RSA.Create(2048), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
             var names = new SubjectAlternativeNameBuilder();
             names.AddDnsName("localhost");
             request.CertificateExtensions.Add(names.Build());
