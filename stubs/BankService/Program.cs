@@ -34,7 +34,14 @@ var bank = new Bank(options["data"], int.Parse(options.GetValueOrDefault("bank-d
 if (args[0] == "issue")
 {
     Agreement agreement = bank.Find(options["registration"], options["function"]);
-    using RSA key = RSA.Create(2048);
+    // Mono's certificate store cannot attach a key whose private exponent or CRT values start
+    // with a zero byte (their encoding is rejected when the store loads the key), so such a key is drawn again.
+    RSA key = RSA.Create(2048);
+    for (RSAParameters p = key.ExportParameters(true); p.D[0] == 0 || p.DP[0] == 0 || p.DQ[0] == 0 || p.InverseQ[0] == 0; p = key.ExportParameters(true))
+    {
+        key = RSA.Create(2048);
+    }
+
     var request = new CertificateRequest("CN=" + agreement.Function + "@" + agreement.ActivationCode, key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
     X509Certificate2 certificate = bank.IssueCustomer(agreement, request).CopyWithPrivateKey(key);
     File.WriteAllBytes(options["out"], certificate.ExportPkcs12(Pkcs12ExportPbeParameters.Pkcs12TripleDesSha1, options["password"]));
