@@ -33,10 +33,7 @@ namespace Dalrodex.BankConnect.Communication.Tests
 
             string serial = certificates.SelectSingleNode("/certificates/bankcertificate").InnerText;
             Assert.Equal("SDC", certificates.SelectSingleNode("/certificates/bankcentral").InnerText);
-            X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
-            store.Open(OpenFlags.ReadOnly);
-            Assert.Equal("CN=Stand-in BankConnect Bank", store.Certificates.Find(X509FindType.FindBySerialNumber, serial, false)[0].Subject);
-            store.Close();
+            Assert.Equal("CN=Stand-in BankConnect Bank", TestCertificates.FromStore(serial).Subject);
         }
 
         [Theory]
@@ -46,7 +43,7 @@ namespace Dalrodex.BankConnect.Communication.Tests
         public void GetCustomerCertificateGetsTheIssuedCertificatePastTheSignatureCheck(string central)
         {
             Agreement agreement = bank.NewAgreement(central);
-            XmlDocument certificates = communication.GetBankCertificate(DateTime.Now, "e2e-bank", "ERP", "1", "DK", agreement.Registration, agreement.Function);
+            XmlDocument certificates = bank.BankCertificate(agreement);
 
             XmlDocument result = Activate(agreement, certificates, agreement.ActivationCode);
 
@@ -62,7 +59,7 @@ namespace Dalrodex.BankConnect.Communication.Tests
         public void WrongActivationCodeGivesTheBanksFaultText()
         {
             Agreement agreement = bank.NewAgreement("BEC");
-            XmlDocument certificates = communication.GetBankCertificate(DateTime.Now, "e2e-bank", "ERP", "1", "DK", agreement.Registration, agreement.Function);
+            XmlDocument certificates = bank.BankCertificate(agreement);
 
             XmlDocument result = Activate(agreement, certificates, "WRONG");
 
@@ -74,7 +71,7 @@ namespace Dalrodex.BankConnect.Communication.Tests
         public void UnknownBankCentralGivesError8()
         {
             Agreement agreement = bank.NewAgreement("BEC");
-            XmlDocument certificates = communication.GetBankCertificate(DateTime.Now, "e2e-bank", "ERP", "1", "DK", agreement.Registration, agreement.Function);
+            XmlDocument certificates = bank.BankCertificate(agreement);
             certificates.SelectSingleNode("/certificates/bankcentral").InnerText = "XYZ";
 
             Assert.Equal("8", Activate(agreement, certificates, agreement.ActivationCode).SelectSingleNode("/error/message").InnerText);

@@ -76,11 +76,17 @@ namespace Dalrodex.BankConnect.Communication.Tests
         /// </summary>
         public XmlDocument Activated(Agreement agreement)
         {
-            XmlDocument certificates = new BCCommunication().GetBankCertificate(DateTime.Now, "e2e-bank", "ERP", "1", "DK", agreement.Registration, agreement.Function);
+            XmlDocument certificates = BankCertificate(agreement);
             string pfx = Path.Combine(data, agreement.Registration + ".pfx");
             Run("dotnet", "\"" + bankService + "\" issue --data \"" + data + "\" --registration " + agreement.Registration + " --function " + agreement.Function + " --password pw --out \"" + pfx + "\"");
             certificates.GetElementsByTagName("custcertificate")[0].InnerText = MonoKeyStore.Program.Install(pfx, "pw");
             return certificates;
+        }
+
+        /// <summary>The certificates document that the library's GetBankCertificate returns for the agreement.</summary>
+        public XmlDocument BankCertificate(Agreement agreement)
+        {
+            return new BCCommunication().GetBankCertificate(DateTime.Now, "e2e-bank", "ERP", "1", "DK", agreement.Registration, agreement.Function);
         }
 
         public void Dispose()

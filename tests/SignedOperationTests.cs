@@ -122,10 +122,7 @@ namespace Dalrodex.BankConnect.Communication.Tests
             XmlDocument certificates = bank.Activated(agreement);
             string currentSerial = Value(certificates, "bankcertificate");
             string customerSerial = Value(certificates, "custcertificate");
-            X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
-            store.Open(OpenFlags.ReadOnly);
-            X509Certificate2 current = store.Certificates.Find(X509FindType.FindBySerialNumber, currentSerial, false)[0];
-            store.Close();
+            X509Certificate2 current = TestCertificates.FromStore(currentSerial);
             // A short-lived certificate for the bank's own key: the call goes on with it.
             certificates.SelectSingleNode("//bankcertificate").InnerText =
                 TestCertificates.AddToStore("Bank", 30, DotNetUtilities.FromX509Certificate(current).GetPublicKey()).SerialNumber;

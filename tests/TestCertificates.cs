@@ -38,5 +38,15 @@ namespace Dalrodex.BankConnect.Communication.Tests
             store.Close();
             return result;
         }
+
+        /// <summary>The certificate of that serial number in the current user's store.</summary>
+        public static X509Certificate2 FromStore(string serialNumber)
+        {
+            X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
+            store.Open(OpenFlags.ReadOnly);
+            X509Certificate2 certificate = store.Certificates.Find(X509FindType.FindBySerialNumber, serialNumber, false)[0];
+            store.Close();
+            return certificate;
+        }
     }
 }
