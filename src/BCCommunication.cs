@@ -666,7 +666,9 @@ namespace Dalrodex.BankConnect.Communication
                                                             erpVersion,
                                                             countryCode,
                                                             mainRegistrationNumber,
-                                                            functionIdentification);
+                                                            functionIdentification,
+                                                            true,
+                                                            false);
             if (certCheck != null)
             {
                 return certCheck;
@@ -1383,10 +1385,12 @@ namespace Dalrodex.BankConnect.Communication
         /// <param name="mainRegistrationNumber">Registration number</param>
         /// <param name="functionIdentification">Function identification</param>
         /// <param name="getCustCertificate">If customer certificate is required</param>
+        /// <param name="checkCustExpiry">If a customer certificate expiring within 90 days is an error (not when renewing it)</param>
         /// <returns>The captured certificates</returns>
         private XmlDocument GetCertificatesAndBank(ref XmlDocument certificates, ref X509Certificate2 bankCer, ref X509Certificate2 custCer,
                                                    ref string bankCentral, string erpSystem, string erpVersion, string countryCode,
-                                                   string mainRegistrationNumber, string functionIdentification, bool getCustCertificate = true)
+                                                   string mainRegistrationNumber, string functionIdentification, bool getCustCertificate = true,
+                                                   bool checkCustExpiry = true)
         {
             string serialBankCertificate = string.Empty;
             string serialCustCertifcate = string.Empty;
@@ -1486,7 +1490,7 @@ namespace Dalrodex.BankConnect.Communication
             storeMy.Close();
 
             // Checks only needed when we have a customer cert present
-            if (getCustCertificate && CheckCustomerCertificate(custCer))
+            if (getCustCertificate && checkCustExpiry && CheckCustomerCertificate(custCer))
             {
                 return CreateErrorMessage_NET("9", null);
             }

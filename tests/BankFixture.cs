@@ -72,13 +72,13 @@ namespace Dalrodex.BankConnect.Communication.Tests
 
         /// <summary>
         /// The certificates document of an active agreement: the bank certificate fetched by the
-        /// library, and a customer certificate that the bank issued and the key-store helper installed.
+        /// library, and a customer certificate valid for the given days that the bank issued and the key-store helper installed.
         /// </summary>
-        public XmlDocument Activated(Agreement agreement)
+        public XmlDocument Activated(Agreement agreement, int days = 730)
         {
             XmlDocument certificates = BankCertificate(agreement);
             string pfx = Path.Combine(data, agreement.Registration + ".pfx");
-            Run("dotnet", "\"" + bankService + "\" issue --data \"" + data + "\" --registration " + agreement.Registration + " --function " + agreement.Function + " --password pw --out \"" + pfx + "\"");
+            Run("dotnet", "\"" + bankService + "\" issue --data \"" + data + "\" --registration " + agreement.Registration + " --function " + agreement.Function + " --password pw --out \"" + pfx + "\" --days " + days);
             certificates.GetElementsByTagName("custcertificate")[0].InnerText = MonoKeyStore.Program.Install(pfx, "pw");
             return certificates;
         }

@@ -101,11 +101,13 @@ namespace Dalrodex.BankConnect.Communication.Tests
             Assert.Equal("Received", Value(result, "status"));
         }
 
-        [Fact]
-        public void RenewCertificateGetsTheNewCertificatePastDecryptionAndSignatureChecks()
+        [Theory]
+        [InlineData(730)]
+        [InlineData(30)] // expiring within 90 days, when it is due for renewal
+        public void RenewCertificateGetsTheNewCertificatePastDecryptionAndSignatureChecks(int customerDays)
         {
             Agreement agreement = bank.NewAgreement("BD");
-            XmlDocument certificates = bank.Activated(agreement);
+            XmlDocument certificates = bank.Activated(agreement, customerDays);
 
             XmlDocument result = communication.RenewCertificate(ref certificates, "xml", DateTime.Now, "e2e-renew", "ERP", "1", "DK", agreement.Registration, agreement.Function, "pw");
 

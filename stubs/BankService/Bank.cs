@@ -63,10 +63,10 @@ public class Bank
         throw new Fault("Unknown service agreement " + registration + "/" + function);
     }
 
-    /// <summary>Issues a customer certificate for the request's key, signed by the root, and remembers it as issued to the agreement.</summary>
-    public X509Certificate2 IssueCustomer(Agreement agreement, CertificateRequest request)
+    /// <summary>Issues a customer certificate for the request's key, valid for the given days, signed by the root, and remembers it as issued to the agreement.</summary>
+    public X509Certificate2 IssueCustomer(Agreement agreement, CertificateRequest request, int days = 730)
     {
-        X509Certificate2 certificate = request.Create(root, DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddYears(2), NewSerial());
+        X509Certificate2 certificate = request.Create(root, DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(days), NewSerial());
         Directory.CreateDirectory(Path.Combine(agreement.Folder, "issued"));
         File.WriteAllBytes(Path.Combine(agreement.Folder, "issued", certificate.SerialNumber + ".cer"), certificate.RawData);
         return certificate;

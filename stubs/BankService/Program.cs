@@ -6,7 +6,7 @@
 // central's form. It is no bank: it knows only the agreements in its data folder.
 //
 //   BankService serve --data DIR --port PORT [--bank-days DAYS]
-//   BankService issue --data DIR --registration NUMBER --function ID --password PASSWORD --out FILE.pfx
+//   BankService issue --data DIR --registration NUMBER --function ID --password PASSWORD --out FILE.pfx [--days DAYS]
 //
 // The data folder holds root.pfx, bank.pfx and tls.pfx (made on first start; the bank
 // certificate lives --bank-days days, 730 by default), tls.pem (the TLS certificate, for
@@ -15,8 +15,8 @@
 // Per agreement, the folder REGISTRATION_FUNCTION holds issued/ (issued certificates), payments/
 // (payments as received) and one folder per get operation (getStatus, getCustomerStatement, ...)
 // whose files are handed out one per call in name order.
-// `issue` issues a customer certificate for an agreement, as activation would, and writes it with
-// its key to a PFX file (3DES/SHA-1, which Mono reads); it prints the serial number.
+// `issue` issues a customer certificate for an agreement, as activation would (valid --days days,
+// 730 by default), and writes it with its key to a PFX file (3DES/SHA-1, which Mono reads); it prints the serial number.
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
@@ -43,7 +43,7 @@ if (args[0] == "issue")
     }
 
     var request = new CertificateRequest("CN=" + agreement.Function + "@" + agreement.ActivationCode, key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-    X509Certificate2 certificate = bank.IssueCustomer(agreement, request).CopyWithPrivateKey(key);
+    X509Certificate2 certificate = bank.IssueCustomer(agreement, request, int.Parse(options.GetValueOrDefault("days", "730"))).CopyWithPrivateKey(key);
     File.WriteAllBytes(options["out"], certificate.ExportPkcs12(Pkcs12ExportPbeParameters.Pkcs12TripleDesSha1, options["password"]));
     Console.WriteLine(certificate.SerialNumber);
     return;
