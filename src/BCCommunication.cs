@@ -724,6 +724,7 @@ namespace Dalrodex.BankConnect.Communication
                 {
                     store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
                     string decryptedString = GetDecryptedString(store, cipherCert, xmlElementResponse, xmlDocResponse);
+                    store.Close();
 
                     if (!string.IsNullOrEmpty(decryptedString))
                     {
@@ -894,6 +895,7 @@ namespace Dalrodex.BankConnect.Communication
                     {
                         store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
                         string decryptedString = GetDecryptedString(store, cipherCert, xmlElementResponse, xmlDocResponse);
+                        store.Close();
 
                         if (!string.IsNullOrEmpty(decryptedString))
                         {
@@ -928,13 +930,11 @@ namespace Dalrodex.BankConnect.Communication
                             XmlElement paymentResponse = (XmlElement)transferResponse.SelectNodes(".//*[contains(name(),'paymentResponse')]")[0];
                             transferResponse = new XmlDocument();
                             transferResponse.LoadXml(paymentResponse.OuterXml);
-
-                            store.Close();
                         }
-                    }
-                    else
-                    {
-                        throw new Exception("3");
+                        else
+                        {
+                            throw new Exception("3");
+                        }
                     }
                 }
                 catch (Exception ex)
@@ -1058,6 +1058,7 @@ namespace Dalrodex.BankConnect.Communication
                     {
                         X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
                         string decryptedString = GetDecryptedString(store, cipherCert, xmlElementResponse, xmlDocResponse);
+                        store.Close();
 
                         if (!string.IsNullOrEmpty(decryptedString))
                         {
@@ -1126,7 +1127,6 @@ namespace Dalrodex.BankConnect.Communication
                                     {
                                         statusReturn.LoadXml(statusResponse);
                                     }
-                                    store.Close();
                                     return statusReturn;
                                 }
                                 else
@@ -1157,7 +1157,6 @@ namespace Dalrodex.BankConnect.Communication
                         {
                             throw new Exception("5");
                         }
-                        store.Close();
                     }
                 }
                 catch (Exception ex)
