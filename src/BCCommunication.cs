@@ -192,15 +192,15 @@ namespace Dalrodex.BankConnect.Communication
                                                   string erpVersion, string countryCode, string mainRegistrationNumber,
                                                   string functionIdentification)
         {
-            XmlDocument certifcatesNet = new XmlDocument();
-            certifcatesNet.LoadXml(certificates.xml);
+            XmlDocument certificatesNet = new XmlDocument();
+            certificatesNet.LoadXml(certificates.xml);
 
-            XmlDocument returnNet = GetMethod(ref certifcatesNet, getType, format, creationTime, endToEndMessageId, erpSystem, erpVersion,
+            XmlDocument returnNet = GetMethod(ref certificatesNet, getType, format, creationTime, endToEndMessageId, erpSystem, erpVersion,
                                     countryCode, mainRegistrationNumber, functionIdentification);
 
             // The certificates are written back to the caller because the check may have refetched
             // the bank certificate.
-            certificates.loadXML(certifcatesNet.OuterXml);
+            certificates.loadXML(certificatesNet.OuterXml);
 
             MSXML2.DOMDocument30 returnCom = (MSXML2.DOMDocument30)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("F5078F32-C551-11D3-89B9-0000F81FE221")));
             returnCom.loadXML(returnNet.OuterXml);
@@ -390,11 +390,11 @@ namespace Dalrodex.BankConnect.Communication
                 // certificate.
                 if (matches.Count == 2)
                 {
-                    string rootCertBase64Data = matches[0].Value;
-                    rootCert = new X509Certificate2(Encoding.UTF8.GetBytes(rootCertBase64Data), string.Empty, X509KeyStorageFlags.Exportable);
+                    string rootCertPem = matches[0].Value;
+                    rootCert = new X509Certificate2(Encoding.UTF8.GetBytes(rootCertPem), string.Empty, X509KeyStorageFlags.Exportable);
 
-                    string bankCertBase64Data = matches[1].Value;
-                    bankCert = new X509Certificate2(Encoding.UTF8.GetBytes(bankCertBase64Data), string.Empty, X509KeyStorageFlags.Exportable);
+                    string bankCertPem = matches[1].Value;
+                    bankCert = new X509Certificate2(Encoding.UTF8.GetBytes(bankCertPem), string.Empty, X509KeyStorageFlags.Exportable);
                 }
                 else
                 {
@@ -552,11 +552,11 @@ namespace Dalrodex.BankConnect.Communication
                         if (signedXml.CheckSignature(bankCer.PublicKey.Key))
                         {
                             XmlElement corporateMessage = (XmlElement)((XmlElement)xmlDocResponse.SelectNodes(".//*[contains(name(),'corporateMessage')]")[0]).SelectNodes(".//*[contains(name(),'content')]")[0];
-                            string bayCertPfx = Encoding.UTF8.GetString(Convert.FromBase64String(corporateMessage.InnerText));
+                            string certString = Encoding.UTF8.GetString(Convert.FromBase64String(corporateMessage.InnerText));
 
                             // Regex to make sure all certificats are put in the store
                             string regex = "-{5}BEGIN CERTIFICATE-{5}\\s+([^-]+)-{5}END CERTIFICATE-{5}";
-                            var matches = System.Text.RegularExpressions.Regex.Matches(bayCertPfx, regex);
+                            var matches = System.Text.RegularExpressions.Regex.Matches(certString, regex);
                             X509Certificate2 rootCer = null;
 
                             // When the content is PEM text with two certificates, the first is
@@ -564,15 +564,15 @@ namespace Dalrodex.BankConnect.Communication
                             // other case the decoded content is loaded as a single certificate.
                             if (matches.Count == 2)
                             {
-                                string custCertBase64Data = matches[1].Value;
+                                string custCertPem = matches[1].Value;
                                 custCer = new X509Certificate2(
-                                                Encoding.UTF8.GetBytes(custCertBase64Data),
+                                                Encoding.UTF8.GetBytes(custCertPem),
                                                 password,
                                                 X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
 
-                                string rootCertBase64Data = matches[0].Value;
+                                string rootCertPem = matches[0].Value;
                                 rootCer = new X509Certificate2(
-                                                Encoding.UTF8.GetBytes(rootCertBase64Data),
+                                                Encoding.UTF8.GetBytes(rootCertPem),
                                                 password,
                                                 X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
                             }
@@ -735,14 +735,14 @@ namespace Dalrodex.BankConnect.Communication
                         decryptedString = decryptedString.Substring(
                             decryptedString.IndexOf("<bc:renewCustomerCertificateResponse"));
 
-                        XmlDocument transferResponse = new XmlDocument();
-                        transferResponse.LoadXml(decryptedString);
+                        XmlDocument renewResponse = new XmlDocument();
+                        renewResponse.LoadXml(decryptedString);
 
                         XmlNodeList signatureListResponse = null;
 
                         // For BEC the signature lies inside the decrypted payload. For SDC and BD
                         // it is taken from the outer response.
-                        GetSignatureNodeList(ref signatureListResponse, bankCentral, xmlDocResponse, transferResponse);
+                        GetSignatureNodeList(ref signatureListResponse, bankCentral, xmlDocResponse, renewResponse);
 
                         //Verify signature for request
                         SignedXmlWithId signedXml = new SignedXmlWithId((XmlElement)signatureListResponse[0]);
@@ -753,18 +753,18 @@ namespace Dalrodex.BankConnect.Communication
                             return CreateErrorMessage_NET("5", null);
                         }
 
-                        XmlElement corporateMessage = (XmlElement)((XmlElement)transferResponse.SelectNodes(".//*[contains(name(),'corporateMessage')]")[0]).SelectNodes(".//*[contains(name(),'content')]")[0];
-                        string bayCertPfx = Encoding.UTF8.GetString(Convert.FromBase64String(corporateMessage.InnerText));
+                        XmlElement corporateMessage = (XmlElement)((XmlElement)renewResponse.SelectNodes(".//*[contains(name(),'corporateMessage')]")[0]).SelectNodes(".//*[contains(name(),'content')]")[0];
+                        string certString = Encoding.UTF8.GetString(Convert.FromBase64String(corporateMessage.InnerText));
 
                         // Regex to make sure all certificats are put in the store
                         string regex = "-{5}BEGIN CERTIFICATE-{5}\\s+([^-]+)-{5}END CERTIFICATE-{5}";
-                        var matches = System.Text.RegularExpressions.Regex.Matches(bayCertPfx, regex);
+                        var matches = System.Text.RegularExpressions.Regex.Matches(certString, regex);
 
                         if (matches.Count == 2)
                         {
-                            string custCertBase64Data = matches[1].Value;
+                            string custCertPem = matches[1].Value;
                             custCer = new X509Certificate2(
-                                            Encoding.UTF8.GetBytes(custCertBase64Data),
+                                            Encoding.UTF8.GetBytes(custCertPem),
                                             password,
                                             X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
                         }
@@ -847,8 +847,8 @@ namespace Dalrodex.BankConnect.Communication
                 {
                     // The payment is serialised as UTF-8 without a byte order mark before it is
                     // gzip-compressed. This matches compressed = "1" and mimeType text/xml.
-                    XmlTextWriter firstLine = new XmlTextWriter(ms, new UTF8Encoding(false));
-                    payment.Save(firstLine);
+                    XmlTextWriter writer = new XmlTextWriter(ms, new UTF8Encoding(false));
+                    payment.Save(writer);
                     bytePaym = ms.ToArray();
                 }
 
@@ -1074,16 +1074,16 @@ namespace Dalrodex.BankConnect.Communication
                            decryptedString.IndexOf("<" + bankXmlString));
                             }
 
-                            XmlDocument transferResponse = new XmlDocument();
-                            transferResponse.LoadXml(decryptedString);
+                            XmlDocument decryptedResponse = new XmlDocument();
+                            decryptedResponse.LoadXml(decryptedString);
 
-                            XmlNodeList signatureListResponse2 = transferResponse.SelectNodes(".//*[contains(name(),'Signature')]");
+                            XmlNodeList signatureListResponse2 = decryptedResponse.SelectNodes(".//*[contains(name(),'Signature')]");
 
                             //Time to add RSA-SHA256 in the DotNet
                             CryptoConfig.AddAlgorithm(typeof(System.Deployment.Internal.CodeSigning.RSAPKCS1SHA256SignatureDescription), "http://www.w3.org/2001/04/xmldsig-more#rsa-sha256");
 
                             //Verify signature for request
-                            SignedXmlWithId signedXml = new SignedXmlWithId(transferResponse);
+                            SignedXmlWithId signedXml = new SignedXmlWithId(decryptedResponse);
                             signedXml.LoadXml((XmlElement)signatureListResponse2[0]);
 
                             if (!signedXml.CheckSignature(bankCer.PublicKey.Key))
@@ -1094,7 +1094,7 @@ namespace Dalrodex.BankConnect.Communication
                             // The element name is built from getType, for example "GetFileStatus"
                             // gives "GetFileStatusResponse". The contains() match also hits the
                             // prefixed bc: form, and the first match is taken.
-                            XmlElement result = (XmlElement)transferResponse.SelectNodes(".//*[contains(name(),'" + bankXmlString + "')]")[0];
+                            XmlElement result = (XmlElement)decryptedResponse.SelectNodes(".//*[contains(name(),'" + bankXmlString + "')]")[0];
                             XmlElement compressed = (XmlElement)result.SelectNodes(".//*[contains(name(),'compressed')]")[0];
                             XmlElement hasMoreMessages = (XmlElement)result.SelectNodes(".//*[contains(name(),'severalMessages')]")[0];
                             // The bank's severalMessages flag drives the loop in GetMethod. It
@@ -1213,12 +1213,12 @@ namespace Dalrodex.BankConnect.Communication
                 if (pfxCer != null)
                 {
                     // KeyInfo
-                    byte[] decryptedKey = Convert.FromBase64String(((XmlElement)encryptKey.GetElementsByTagName("xenc:CipherValue")[0]).InnerText);
+                    byte[] encryptedKey = Convert.FromBase64String(((XmlElement)encryptKey.GetElementsByTagName("xenc:CipherValue")[0]).InnerText);
 
                     string cipherText = ((XmlElement)((XmlElement)xmlDocResponse.GetElementsByTagName("xenc:EncryptedData")[0]).GetElementsByTagName("xenc:CipherValue")[0]).InnerText;
 
                     // Decrypt symmetric key with private key from our cert
-                    byte[] symmetricKey = ((RSACryptoServiceProvider)pfxCer.PrivateKey).Decrypt(decryptedKey, true);
+                    byte[] symmetricKey = ((RSACryptoServiceProvider)pfxCer.PrivateKey).Decrypt(encryptedKey, true);
 
                     // Setup decryption provider
                     Aes aes = Aes.Create();
@@ -1233,8 +1233,8 @@ namespace Dalrodex.BankConnect.Communication
                     }
 
                     // Decrypt data with symmetric key and passed IV
-                    byte[] decryptedData = Convert.FromBase64String(cipherText);
-                    byte[] finalDecryptedData = aes.CreateDecryptor(symmetricKey, IV).TransformFinalBlock(decryptedData, 0, decryptedData.Length);
+                    byte[] encryptedData = Convert.FromBase64String(cipherText);
+                    byte[] finalDecryptedData = aes.CreateDecryptor(symmetricKey, IV).TransformFinalBlock(encryptedData, 0, encryptedData.Length);
                     string decryptedString = Encoding.UTF8.GetString(finalDecryptedData);
 
                     return decryptedString;
@@ -1292,7 +1292,7 @@ namespace Dalrodex.BankConnect.Communication
         /// <param name="bankCentral">Bank central.</param>
         private XmlElement GetCipherCert(XmlDocument xmlDocResponse, XmlElement encryptKey, string bankCentral)
         {
-            XmlElement atReference = null;
+            XmlElement cipherCertElement = null;
 
             switch (bankCentral)
             {
@@ -1302,7 +1302,7 @@ namespace Dalrodex.BankConnect.Communication
                         // BEC and SDC carry the certificate used for encryption directly in a
                         // KeyIdentifier. BD refers by wsu:Id to a separate token, which is looked
                         // up here.
-                        atReference = (XmlElement)encryptKey.SelectNodes(".//*[contains(name(),'KeyIdentifier')]")[0];
+                        cipherCertElement = (XmlElement)encryptKey.SelectNodes(".//*[contains(name(),'KeyIdentifier')]")[0];
                         break;
                     }
                 case "BD":
@@ -1311,23 +1311,23 @@ namespace Dalrodex.BankConnect.Communication
                         XmlNamespaceManager ns = new XmlNamespaceManager(xmlDocResponse.NameTable);
                         ns.AddNamespace("wsu", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd");
                         string query = String.Format("//*[@wsu:Id='{0}']", currentUri);
-                        atReference = (XmlElement)xmlDocResponse.SelectSingleNode(query, ns);
+                        cipherCertElement = (XmlElement)xmlDocResponse.SelectSingleNode(query, ns);
                         break;
                     }
                 default:
                     throw new Exception("8");
             }
 
-            return atReference;
+            return cipherCertElement;
         }
 
-        private void GetSignatureNodeList(ref XmlNodeList nodeList, string bankCentral, XmlDocument xmlDocResponse, XmlDocument transferResponse)
+        private void GetSignatureNodeList(ref XmlNodeList nodeList, string bankCentral, XmlDocument xmlDocResponse, XmlDocument decryptedResponse)
         {
             switch (bankCentral)
             {
                 case "BEC":
                     {
-                        nodeList = transferResponse.SelectNodes(".//*[contains(name(),'Signature')]");
+                        nodeList = decryptedResponse.SelectNodes(".//*[contains(name(),'Signature')]");
                         break;
                     }
                 case "SDC":
@@ -1392,7 +1392,7 @@ namespace Dalrodex.BankConnect.Communication
                                                    bool checkCustExpiry = true)
         {
             string serialBankCertificate = string.Empty;
-            string serialCustCertifcate = string.Empty;
+            string serialCustCertificate = string.Empty;
             // A null document gives error "1". Missing child nodes give empty serials, which then
             // fail the store lookup with error "2" or "10".
             if (certificates == null)
@@ -1402,7 +1402,7 @@ namespace Dalrodex.BankConnect.Communication
             else
             {
                 serialBankCertificate = GetBankCertificateSerial(certificates);
-                serialCustCertifcate = GetCustomerCertificateSerial(certificates);
+                serialCustCertificate = GetCustomerCertificateSerial(certificates);
                 bankCentral = GetBankCentralName(certificates);
             }
 
@@ -1452,14 +1452,14 @@ namespace Dalrodex.BankConnect.Communication
 
 
             // Find Customer cert
-            X509Certificate2Collection custCol = certCol.Find(X509FindType.FindBySerialNumber, serialCustCertifcate, false);
+            X509Certificate2Collection custCol = certCol.Find(X509FindType.FindBySerialNumber, serialCustCertificate, false);
             if (custCol != null)
             {
                 bool found = false;
                 for (int i = 0; i < custCol.Count && !found; i++)
                 {
                     X509Certificate2 tempCer = custCol[i];
-                    if (tempCer.SerialNumber.Equals(serialCustCertifcate))
+                    if (tempCer.SerialNumber.Equals(serialCustCertificate))
                     {
                         custCer = tempCer;
                         found = true;
