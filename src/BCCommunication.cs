@@ -1580,25 +1580,25 @@ namespace Dalrodex.BankConnect.Communication
             XmlDeclaration xmldecl2 = xmlDocBody.CreateXmlDeclaration("1.0", "UTF-8", string.Empty);
             xmlDocBody.InsertBefore(xmldecl2, xmlDocBody.DocumentElement);
 
-            RSACryptoServiceProvider rsaCert = (RSACryptoServiceProvider)encryptCert.PublicKey.Key; // Retrieving symmetric key    
+            RSACryptoServiceProvider publicKey = (RSACryptoServiceProvider)encryptCert.PublicKey.Key; // The public key that wraps the session key
 
             // The inner content is signed first and encrypted afterwards. Reversing these steps
             // would leave ns:certificateRequest out of reach, because after encryption it no
             // longer exists in the document.
             SignContentXml(encryptCert, signCert, certId, ref xmlDocBody, "ns:certificateRequest");
 
-            DoEncrypt(xmlDocBody, "ns:renewCustomerCertificate", "id-" + Guid.NewGuid().ToString().ToUpper(), rsaCert, false);
+            DoEncrypt(xmlDocBody, "ns:renewCustomerCertificate", "id-" + Guid.NewGuid().ToString().ToUpper(), publicKey, false);
 
             //Build up main xml document to sign and encrypt
             XmlDocument header_body = new XmlDocument();
             XmlDeclaration xmldecl = header_body.CreateXmlDeclaration("1.0", "UTF-8", string.Empty);
             //Start with the envelope tags. The order is going to be this sequence to follow schema
             //(Soap header) -> (Soap body)
-            XmlElement dockEle = header_body.CreateElement("soap", "Envelope", "http://schemas.xmlsoap.org/soap/envelope/");
-            dockEle.SetAttribute("xmlns:ns", "http://bankconnect.dk/schema/2014");
+            XmlElement envelopeEle = header_body.CreateElement("soap", "Envelope", "http://schemas.xmlsoap.org/soap/envelope/");
+            envelopeEle.SetAttribute("xmlns:ns", "http://bankconnect.dk/schema/2014");
             // The ns and ser prefixes are declared on the Envelope so that child elements created
             // with the ns prefix serialise without declaring it again.
-            dockEle.SetAttribute("xmlns:ser", "http://service.bankconnect.dk");
+            envelopeEle.SetAttribute("xmlns:ser", "http://service.bankconnect.dk");
             
             XmlElement soapHeader = header_body.CreateElement("soap", "Header", "http://schemas.xmlsoap.org/soap/envelope/");
 
@@ -1675,16 +1675,15 @@ namespace Dalrodex.BankConnect.Communication
             security.AppendChild(keyId);
 
             // Handle encryptkey
-            XmlNode firstChildOfSoap = xmlDocBody.GetElementsByTagName("EncryptedKey")[0];
-            XmlNode nodeNS = header_body.ImportNode(firstChildOfSoap, true);
-            XmlElement nodeNSAsEle = nodeNS as XmlElement;
+            XmlNode encryptedKeyNode = xmlDocBody.GetElementsByTagName("EncryptedKey")[0];
+            XmlElement importedKey = (XmlElement)header_body.ImportNode(encryptedKeyNode, true);
             string keyEleId = "EK-" + Guid.NewGuid().ToString().ToUpper();
-            nodeNSAsEle.SetAttribute("Id", keyEleId);
+            importedKey.SetAttribute("Id", keyEleId);
             // The key is taken from the element's children by position: child 0 is the
             // EncryptionMethod and child 1 the KeyInfo, as EncryptedXml writes them. The
             // KeyInfoName added in DoEncrypt is replaced here by a SecurityTokenReference to the
             // bank certificate.
-            XmlNode keyInfo = nodeNS.ChildNodes[1];
+            XmlNode keyInfo = importedKey.ChildNodes[1];
             XmlNode cipherData = keyInfo.ChildNodes[0];
             keyInfo.RemoveChild(cipherData);
 
@@ -1692,21 +1691,21 @@ namespace Dalrodex.BankConnect.Communication
             // the signature of renew certificate
             if (bankCentral == "SDC")
             {
-                XmlAttribute sdcSpecialNameSpaceAttri = header_body.CreateAttribute(@"xmlns:ds");
-                sdcSpecialNameSpaceAttri.Value = @"http://www.w3.org/2000/09/xmldsig#";
-                keyInfo.Attributes.Append(sdcSpecialNameSpaceAttri);
+                XmlAttribute dsNamespaceAttribute = header_body.CreateAttribute(@"xmlns:ds");
+                dsNamespaceAttribute.Value = @"http://www.w3.org/2000/09/xmldsig#";
+                keyInfo.Attributes.Append(dsNamespaceAttribute);
             }
 
             keyInfo.AppendChild(security);
-            wsse.AppendChild(nodeNS);
+            wsse.AppendChild(importedKey);
 
             //EncryptedData
-            XmlNode firstChildOfBody = xmlDocBody.GetElementsByTagName("EncryptedData")[0];
-            XmlNode bodyNS = header_body.ImportNode(firstChildOfBody, true);
+            XmlNode encryptedDataNode = xmlDocBody.GetElementsByTagName("EncryptedData")[0];
+            XmlElement importedData = (XmlElement)header_body.ImportNode(encryptedDataNode, true);
             // Inside EncryptedData, the embedded EncryptedKey is swapped for a reference to the
             // EncryptedKey moved into the Security header, matched by its EK- Id.
-            XmlNode encryptedData = (bodyNS as XmlElement).GetElementsByTagName("EncryptedKey")[0];
-            (bodyNS as XmlElement).GetElementsByTagName("KeyInfo")[0].RemoveChild(encryptedData);
+            XmlNode embeddedKey = importedData.GetElementsByTagName("EncryptedKey")[0];
+            importedData.GetElementsByTagName("KeyInfo")[0].RemoveChild(embeddedKey);
             XmlElement secondSecurityToken = header_body.CreateElement("wsse", "SecurityTokenReference", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd");
             secondSecurityToken.SetAttribute("xmlns:wsse11", "http://docs.oasis-open.org/wss/oasis-wss-wssecurity-secext-1.1.xsd");
             secondSecurityToken.SetAttribute
@@ -1717,17 +1716,17 @@ namespace Dalrodex.BankConnect.Communication
             // the EncryptedKey Id.
             wsseRef.SetAttribute("URI", "#" + keyEleId);
             secondSecurityToken.AppendChild(wsseRef);
-            (bodyNS as XmlElement).GetElementsByTagName("KeyInfo")[0].AppendChild(secondSecurityToken);
+            importedData.GetElementsByTagName("KeyInfo")[0].AppendChild(secondSecurityToken);
 
-            soapBody.AppendChild(bodyNS);
+            soapBody.AppendChild(importedData);
             //Build up structure
             soapHeader.AppendChild(wsse);
             soapHeader.AppendChild(serviceEle);
             soapHeader.AppendChild(techEle);
 
-            dockEle.AppendChild(soapHeader);
-            dockEle.AppendChild(soapBody);
-            header_body.AppendChild(dockEle);
+            envelopeEle.AppendChild(soapHeader);
+            envelopeEle.AppendChild(soapBody);
+            header_body.AppendChild(envelopeEle);
 
             // Include <? xml versio=".. at top if needed
             header_body.InsertBefore(xmldecl, header_body.DocumentElement);
@@ -1753,9 +1752,9 @@ namespace Dalrodex.BankConnect.Communication
                 System.Xml.XmlDocument xmlHeaderBody = new System.Xml.XmlDocument();
                 XmlDeclaration xmldecl = xmlHeaderBody.CreateXmlDeclaration("1.0", "UTF-8", string.Empty);
 
-                XmlElement dockEle = xmlHeaderBody.CreateElement("soap", "Envelope", "http://schemas.xmlsoap.org/soap/envelope/");
-                dockEle.SetAttribute("xmlns:ns", "http://bankconnect.dk/schema/2014");
-                dockEle.SetAttribute("xmlns:ser", "http://service.bankconnect.dk");
+                XmlElement envelopeEle = xmlHeaderBody.CreateElement("soap", "Envelope", "http://schemas.xmlsoap.org/soap/envelope/");
+                envelopeEle.SetAttribute("xmlns:ns", "http://bankconnect.dk/schema/2014");
+                envelopeEle.SetAttribute("xmlns:ser", "http://service.bankconnect.dk");
 
                 XmlElement soapHeader = xmlHeaderBody.CreateElement("soap", "Header", "http://schemas.xmlsoap.org/soap/envelope/");
 
@@ -1826,9 +1825,9 @@ namespace Dalrodex.BankConnect.Communication
                 soapHeader.AppendChild(serviceEle);
                 soapHeader.AppendChild(techEle);
 
-                dockEle.AppendChild(soapHeader);
-                dockEle.AppendChild(soapBody);
-                xmlHeaderBody.AppendChild(dockEle);
+                envelopeEle.AppendChild(soapHeader);
+                envelopeEle.AppendChild(soapBody);
+                xmlHeaderBody.AppendChild(envelopeEle);
 
                 xmlHeaderBody.InsertBefore(xmldecl, xmlHeaderBody.DocumentElement);
                 SignXml(signCert, serviceId, soapBodyId, ref xmlHeaderBody, bankCentral);
@@ -1872,21 +1871,21 @@ namespace Dalrodex.BankConnect.Communication
                 paymentMessageEle.SetAttribute("id", paymentMessageId);
 
                 // <paymentMessage>
-                XmlElement paymentMessageEle2 = xmlHeaderBody.CreateElement("ns", "format", "http://bankconnect.dk/schema/2014");
-                paymentMessageEle2.InnerText = paymMessage.format;
-                paymentMessageEle.AppendChild(paymentMessageEle2);
+                XmlElement formatEle = xmlHeaderBody.CreateElement("ns", "format", "http://bankconnect.dk/schema/2014");
+                formatEle.InnerText = paymMessage.format;
+                paymentMessageEle.AppendChild(formatEle);
 
-                XmlElement paymentMessageEle3 = xmlHeaderBody.CreateElement("ns", "mimeType", "http://bankconnect.dk/schema/2014");
-                paymentMessageEle3.InnerText = paymMessage.mimeType;
-                paymentMessageEle.AppendChild(paymentMessageEle3);
+                XmlElement mimeTypeEle = xmlHeaderBody.CreateElement("ns", "mimeType", "http://bankconnect.dk/schema/2014");
+                mimeTypeEle.InnerText = paymMessage.mimeType;
+                paymentMessageEle.AppendChild(mimeTypeEle);
 
-                XmlElement paymentMessageEle4 = xmlHeaderBody.CreateElement("ns", "compressed", "http://bankconnect.dk/schema/2014");
-                paymentMessageEle4.InnerText = paymMessage.compressed;
-                paymentMessageEle.AppendChild(paymentMessageEle4);
+                XmlElement compressedEle = xmlHeaderBody.CreateElement("ns", "compressed", "http://bankconnect.dk/schema/2014");
+                compressedEle.InnerText = paymMessage.compressed;
+                paymentMessageEle.AppendChild(compressedEle);
 
-                XmlElement paymentMessageEle5 = xmlHeaderBody.CreateElement("ns", "content", "http://bankconnect.dk/schema/2014");
-                paymentMessageEle5.InnerText = Convert.ToBase64String(paymMessage.content);
-                paymentMessageEle.AppendChild(paymentMessageEle5);
+                XmlElement contentEle = xmlHeaderBody.CreateElement("ns", "content", "http://bankconnect.dk/schema/2014");
+                contentEle.InnerText = Convert.ToBase64String(paymMessage.content);
+                paymentMessageEle.AppendChild(contentEle);
 
                 // Wrap message in transferPayment tag
                 mainEncryptEle.AppendChild(paymentMessageEle);
@@ -1898,11 +1897,11 @@ namespace Dalrodex.BankConnect.Communication
                 XmlDeclaration xmldecl2 = xmlHeaderBody.CreateXmlDeclaration("1.0", "UTF-8", string.Empty);
                 xmlHeaderBody.InsertBefore(xmldecl2, xmlHeaderBody.DocumentElement);
 
-                RSACryptoServiceProvider rsaCert = (RSACryptoServiceProvider)encryptCert.PublicKey.Key; // Retrieving symmetric key    
+                RSACryptoServiceProvider publicKey = (RSACryptoServiceProvider)encryptCert.PublicKey.Key; // The public key that wraps the session key
 
                 SignContentXml(encryptCert, signCert, paymentMessageId, ref xmlHeaderBody, "ns:transferPayment");
 
-                DoEncrypt(xmlHeaderBody, "ns:transferPayment", "id-" + Guid.NewGuid().ToString().ToUpper(), rsaCert, false);
+                DoEncrypt(xmlHeaderBody, "ns:transferPayment", "id-" + Guid.NewGuid().ToString().ToUpper(), publicKey, false);
 
 
                 // The final soap document from here
@@ -1912,9 +1911,9 @@ namespace Dalrodex.BankConnect.Communication
 
                 //Start with the envelope tags. The order is going to be this sequence to follow schema
                 //(Soap header) -> (Soap body)
-                XmlElement dockEle = transferDocument.CreateElement("soap", "Envelope", "http://schemas.xmlsoap.org/soap/envelope/");
-                dockEle.SetAttribute("xmlns:ns", "http://bankconnect.dk/schema/2014");
-                dockEle.SetAttribute("xmlns:ser", "http://service.bankconnect.dk");
+                XmlElement envelopeEle = transferDocument.CreateElement("soap", "Envelope", "http://schemas.xmlsoap.org/soap/envelope/");
+                envelopeEle.SetAttribute("xmlns:ns", "http://bankconnect.dk/schema/2014");
+                envelopeEle.SetAttribute("xmlns:ser", "http://service.bankconnect.dk");
 
                 XmlElement soapHeader = transferDocument.CreateElement("soap", "Header", "http://schemas.xmlsoap.org/soap/envelope/");
 
@@ -1987,12 +1986,11 @@ namespace Dalrodex.BankConnect.Communication
 
                 // Insert encrytedkey from
                 // Handle encryptkey
-                XmlNode firstChildOfSoap = xmlHeaderBody.GetElementsByTagName("EncryptedKey")[0];
-                XmlNode nodeNS = transferDocument.ImportNode(firstChildOfSoap, true);
-                XmlElement nodeNSAsEle = nodeNS as XmlElement;
+                XmlNode encryptedKeyNode = xmlHeaderBody.GetElementsByTagName("EncryptedKey")[0];
+                XmlElement importedKey = (XmlElement)transferDocument.ImportNode(encryptedKeyNode, true);
                 string keyEleId = "ek-" + Guid.NewGuid().ToString().ToUpper();
-                nodeNSAsEle.SetAttribute("Id", keyEleId);
-                XmlNode keyInfo = nodeNS.ChildNodes[1];
+                importedKey.SetAttribute("Id", keyEleId);
+                XmlNode keyInfo = importedKey.ChildNodes[1];
                 XmlNode cipherData = keyInfo.ChildNodes[0];
                 keyInfo.RemoveChild(cipherData);
                 
@@ -2000,19 +1998,19 @@ namespace Dalrodex.BankConnect.Communication
                 // the signature of renew certificate
                 if (bankCentral == "SDC")
                 {
-                    XmlAttribute sdcSpecialNameSpaceAttri = transferDocument.CreateAttribute(@"xmlns:ds");
-                    sdcSpecialNameSpaceAttri.Value = @"http://www.w3.org/2000/09/xmldsig#";
-                    keyInfo.Attributes.Append(sdcSpecialNameSpaceAttri);
+                    XmlAttribute dsNamespaceAttribute = transferDocument.CreateAttribute(@"xmlns:ds");
+                    dsNamespaceAttribute.Value = @"http://www.w3.org/2000/09/xmldsig#";
+                    keyInfo.Attributes.Append(dsNamespaceAttribute);
                 }
 
                 keyInfo.AppendChild(security);
-                wsse.AppendChild(nodeNS);
+                wsse.AppendChild(importedKey);
 
                 //EncryptedData
-                XmlNode firstChildOfBody = xmlHeaderBody.GetElementsByTagName("EncryptedData")[0];
-                XmlNode bodyNS = transferDocument.ImportNode(firstChildOfBody, true);
-                XmlNode encryptedData = (bodyNS as XmlElement).GetElementsByTagName("EncryptedKey")[0];
-                (bodyNS as XmlElement).GetElementsByTagName("KeyInfo")[0].RemoveChild(encryptedData);
+                XmlNode encryptedDataNode = xmlHeaderBody.GetElementsByTagName("EncryptedData")[0];
+                XmlElement importedData = (XmlElement)transferDocument.ImportNode(encryptedDataNode, true);
+                XmlNode embeddedKey = importedData.GetElementsByTagName("EncryptedKey")[0];
+                importedData.GetElementsByTagName("KeyInfo")[0].RemoveChild(embeddedKey);
                 XmlElement secondSecurityToken = transferDocument.CreateElement("wsse", "SecurityTokenReference", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd");
                 secondSecurityToken.SetAttribute("xmlns:wsse11", "http://docs.oasis-open.org/wss/oasis-wss-wssecurity-secext-1.1.xsd");
                 secondSecurityToken.SetAttribute
@@ -2021,18 +2019,18 @@ namespace Dalrodex.BankConnect.Communication
                 XmlElement wsseRef = transferDocument.CreateElement("wsse", "Reference", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd");
                 wsseRef.SetAttribute("URI", "#" + keyEleId);
                 secondSecurityToken.AppendChild(wsseRef);
-                (bodyNS as XmlElement).GetElementsByTagName("KeyInfo")[0].AppendChild(secondSecurityToken);
+                importedData.GetElementsByTagName("KeyInfo")[0].AppendChild(secondSecurityToken);
 
-                soapBody.AppendChild(bodyNS);
+                soapBody.AppendChild(importedData);
 
                 //Build up structure
                 soapHeader.AppendChild(wsse);
                 soapHeader.AppendChild(serviceEle);
                 soapHeader.AppendChild(techEle);
 
-                dockEle.AppendChild(soapHeader);
-                dockEle.AppendChild(soapBody);
-                transferDocument.AppendChild(dockEle);
+                envelopeEle.AppendChild(soapHeader);
+                envelopeEle.AppendChild(soapBody);
+                transferDocument.AppendChild(envelopeEle);
 
                 // Include <? xml versio=".. at top if needed
                 transferDocument.InsertBefore(xmldecl, transferDocument.DocumentElement);
@@ -2432,15 +2430,15 @@ namespace Dalrodex.BankConnect.Communication
                 XmlDeclaration xmldecl2 = xmlHeaderBody.CreateXmlDeclaration("1.0", "UTF-8", string.Empty);
                 xmlHeaderBody.InsertBefore(xmldecl2, xmlHeaderBody.DocumentElement);
 
-                RSACryptoServiceProvider rsaCert = (RSACryptoServiceProvider)encryptCert.PublicKey.Key; // Retrieving symmetric key    
-                DoEncrypt(xmlHeaderBody, "ns:activateServiceAgreement", "ED-" + Guid.NewGuid().ToString().ToUpper(), rsaCert, false);
+                RSACryptoServiceProvider publicKey = (RSACryptoServiceProvider)encryptCert.PublicKey.Key; // The public key that wraps the session key
+                DoEncrypt(xmlHeaderBody, "ns:activateServiceAgreement", "ED-" + Guid.NewGuid().ToString().ToUpper(), publicKey, false);
 
                 //Build up main xml document to sign and encrypt
                 XmlDocument header_body = new XmlDocument();
                 XmlDeclaration xmldecl = header_body.CreateXmlDeclaration("1.0", "UTF-8", string.Empty);
                 //Start with the envelope tags. The order is going to be this sequence to follow schema
                 //(Soap header) -> (Soap body)
-                XmlElement dockEle = header_body.CreateElement("soap", "Envelope", "http://schemas.xmlsoap.org/soap/envelope/");
+                XmlElement envelopeEle = header_body.CreateElement("soap", "Envelope", "http://schemas.xmlsoap.org/soap/envelope/");
 
                 XmlElement soapHeader = header_body.CreateElement("soap", "Header", "http://schemas.xmlsoap.org/soap/envelope/");
 
@@ -2503,23 +2501,22 @@ namespace Dalrodex.BankConnect.Communication
                 security.AppendChild(keyId);
 
                 // Handle encryptkey
-                XmlNode firstChildOfSoap = xmlHeaderBody.GetElementsByTagName("EncryptedKey")[0];
-                XmlNode nodeNS = header_body.ImportNode(firstChildOfSoap, true);
-                XmlElement nodeNSAsEle = nodeNS as XmlElement;
+                XmlNode encryptedKeyNode = xmlHeaderBody.GetElementsByTagName("EncryptedKey")[0];
+                XmlElement importedKey = (XmlElement)header_body.ImportNode(encryptedKeyNode, true);
                 string keyEleId = "EK-" + Guid.NewGuid().ToString().ToUpper();
-                nodeNSAsEle.SetAttribute("Id", keyEleId);
-                XmlNode keyInfo = nodeNS.ChildNodes[1];
+                importedKey.SetAttribute("Id", keyEleId);
+                XmlNode keyInfo = importedKey.ChildNodes[1];
                 XmlNode cipherData = keyInfo.ChildNodes[0];
                 keyInfo.RemoveChild(cipherData);
 
                 keyInfo.AppendChild(security);
-                wsse.AppendChild(nodeNS);
+                wsse.AppendChild(importedKey);
 
                 //EncryptedData
-                XmlNode firstChildOfBody = xmlHeaderBody.GetElementsByTagName("EncryptedData")[0];
-                XmlNode bodyNS = header_body.ImportNode(firstChildOfBody, true);
-                XmlNode encryptedData = (bodyNS as XmlElement).GetElementsByTagName("EncryptedKey")[0];
-                (bodyNS as XmlElement).GetElementsByTagName("KeyInfo")[0].RemoveChild(encryptedData);
+                XmlNode encryptedDataNode = xmlHeaderBody.GetElementsByTagName("EncryptedData")[0];
+                XmlElement importedData = (XmlElement)header_body.ImportNode(encryptedDataNode, true);
+                XmlNode embeddedKey = importedData.GetElementsByTagName("EncryptedKey")[0];
+                importedData.GetElementsByTagName("KeyInfo")[0].RemoveChild(embeddedKey);
                 XmlElement secondSecurityToken = header_body.CreateElement("wsse", "SecurityTokenReference", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd");
                 secondSecurityToken.SetAttribute("xmlns:wsse11", "http://docs.oasis-open.org/wss/oasis-wss-wssecurity-secext-1.1.xsd");
                 secondSecurityToken.SetAttribute
@@ -2530,17 +2527,17 @@ namespace Dalrodex.BankConnect.Communication
                 // renew and transfer builders.
                 wsseRef.SetAttribute("URI", keyEleId);
                 secondSecurityToken.AppendChild(wsseRef);
-                (bodyNS as XmlElement).GetElementsByTagName("KeyInfo")[0].AppendChild(secondSecurityToken);
+                importedData.GetElementsByTagName("KeyInfo")[0].AppendChild(secondSecurityToken);
 
-                soapBody.AppendChild(bodyNS);
+                soapBody.AppendChild(importedData);
                 //Build up structure
                 soapHeader.AppendChild(wsse);
                 soapHeader.AppendChild(serviceEle);
                 soapHeader.AppendChild(techEle);
 
-                dockEle.AppendChild(soapHeader);
-                dockEle.AppendChild(soapBody);
-                header_body.AppendChild(dockEle);
+                envelopeEle.AppendChild(soapHeader);
+                envelopeEle.AppendChild(soapBody);
+                header_body.AppendChild(envelopeEle);
 
                 // Include <? xml versio=".. at top if needed
                 header_body.InsertBefore(xmldecl, header_body.DocumentElement);
