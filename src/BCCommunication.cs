@@ -2053,9 +2053,9 @@ namespace Dalrodex.BankConnect.Communication
         /// <param name="signCert">Cert used to sign</param>
         /// <param name="toSignIdHeader">Header Id of element to sign</param>
         /// <param name="toSignIdBody">Body Id of element to sign</param>
-        /// <param name="encrypted">Method takes in the reference of a xmldocument and signs headers and body in it</param>
+        /// <param name="document">Method takes in the reference of a xmldocument and signs headers and body in it</param>
         /// <param name="bankCentral">Name of bank central</param>
-        private void SignXml(X509Certificate2 signCert, string toSignIdHeader, string toSignIdBody, ref XmlDocument encrypted, string bankCentral)
+        private void SignXml(X509Certificate2 signCert, string toSignIdHeader, string toSignIdBody, ref XmlDocument document, string bankCentral)
         {
             try
             {
@@ -2074,29 +2074,29 @@ namespace Dalrodex.BankConnect.Communication
                 rsaKey.FromXmlString(privateKey);
 
                 //Use custom class to sign with reference
-                SignedXmlWithId signedXml = new SignedXmlWithId(encrypted) { SigningKey = rsaKey };
+                SignedXmlWithId signedXml = new SignedXmlWithId(document) { SigningKey = rsaKey };
 
                 //Create base64 BinarySecurityToken which contains the certificate (current design - otherwise add keyinfo in list to get it attached)
-                string tokenReferenceBase64 = "X509-" + Guid.NewGuid().ToString();
-                XmlElement n = encrypted.CreateElement("wsse", "BinarySecurityToken", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd");
-                n.SetAttribute("Id", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd", tokenReferenceBase64);
-                n.SetAttribute("ValueType", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509v3");
-                n.SetAttribute("EncodingType", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-soap-message-security-1.0#Base64Binary");
-                n.InnerText = Convert.ToBase64String(signCert.Export(X509ContentType.Cert));
+                string tokenId = "X509-" + Guid.NewGuid().ToString();
+                XmlElement binarySecurityToken = document.CreateElement("wsse", "BinarySecurityToken", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd");
+                binarySecurityToken.SetAttribute("Id", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd", tokenId);
+                binarySecurityToken.SetAttribute("ValueType", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509v3");
+                binarySecurityToken.SetAttribute("EncodingType", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-soap-message-security-1.0#Base64Binary");
+                binarySecurityToken.InnerText = Convert.ToBase64String(signCert.Export(X509ContentType.Cert));
 
                 // Set the signature ID
                 signedXml.Signature.Id = "SIG-" + Guid.NewGuid().ToString();
 
                 //Empty KeyInfo Id. Has to be there, otherwise wrongly digest (must exist in standard xml)
-                KeyInfo from = new KeyInfo() { Id = "KI-" + Guid.NewGuid().ToString() };
+                KeyInfo keyInfo = new KeyInfo() { Id = "KI-" + Guid.NewGuid().ToString() };
 
                 MemoryStream stream = new MemoryStream();
-                XmlWriter xmlt = XmlWriter.Create(stream);
+                XmlWriter xmlWriter = XmlWriter.Create(stream);
                 // The placeholder id "token_reference" is written here only to get the element
                 // skeleton. A URI attribute appended below then points to the BinarySecurityToken
                 // created above.
-                System.ServiceModel.Security.WSSecurityTokenSerializer.DefaultInstance.WriteKeyIdentifierClause(xmlt, new LocalIdKeyIdentifierClause("token_reference", typeof(X509SecurityToken)));
-                xmlt.Flush();
+                System.ServiceModel.Security.WSSecurityTokenSerializer.DefaultInstance.WriteKeyIdentifierClause(xmlWriter, new LocalIdKeyIdentifierClause("token_reference", typeof(X509SecurityToken)));
+                xmlWriter.Flush();
                 stream.Position = 0;
 
                 XmlDocument xmlStream = new XmlDocument();
@@ -2114,13 +2114,13 @@ namespace Dalrodex.BankConnect.Communication
                 // indexing breaks.
                 xmlStream.ChildNodes[1].ChildNodes[0].Attributes.Append(attributeForX509Data);
                 attributeForX509Data = xmlStream.CreateAttribute("URI");
-                attributeForX509Data.InnerText = "#" + tokenReferenceBase64;
+                attributeForX509Data.InnerText = "#" + tokenId;
                 xmlStream.ChildNodes[1].ChildNodes[0].Attributes.Append(attributeForX509Data);
-                KeyInfoNode keyide = new KeyInfoNode();
-                keyide.LoadXml(xmlStream.DocumentElement);
-                from.AddClause(keyide);
+                KeyInfoNode keyInfoNode = new KeyInfoNode();
+                keyInfoNode.LoadXml(xmlStream.DocumentElement);
+                keyInfo.AddClause(keyInfoNode);
 
-                signedXml.KeyInfo = from;
+                signedXml.KeyInfo = keyInfo;
 
                 //Configure signedXml object, signing method canonocolization type
                 signedXml.SignedInfo.CanonicalizationMethod = SignedXml.XmlDsigExcC14NTransformUrl;
@@ -2128,20 +2128,20 @@ namespace Dalrodex.BankConnect.Communication
                 signedXml.SignedInfo.SignatureMethod = "http://www.w3.org/2001/04/xmldsig-more#rsa-sha256";
 
                 // Reference 1, to sign header:
-                Reference refforHeader = new Reference() { Uri = "#" + toSignIdHeader };
+                Reference headerReference = new Reference() { Uri = "#" + toSignIdHeader };
                 XmlDsigExcC14NTransform canonicalMethodHeader = new XmlDsigExcC14NTransform() { InclusiveNamespacesPrefixList = "soap" };
-                refforHeader.AddTransform(canonicalMethodHeader);
-                refforHeader.DigestMethod = "http://www.w3.org/2001/04/xmlenc#sha256";
-                signedXml.AddReference(refforHeader);
+                headerReference.AddTransform(canonicalMethodHeader);
+                headerReference.DigestMethod = "http://www.w3.org/2001/04/xmlenc#sha256";
+                signedXml.AddReference(headerReference);
 
                 //Reference 2, to sign only body
-                Reference refforBody = new Reference() { Uri = "#" + toSignIdBody };
+                Reference bodyReference = new Reference() { Uri = "#" + toSignIdBody };
                 // The body reference uses no inclusive prefixes, unlike the header reference, so
                 // only namespaces actually used inside the body are canonicalised.
                 XmlDsigExcC14NTransform canonicalMethodBody = new XmlDsigExcC14NTransform() { InclusiveNamespacesPrefixList = "" };
-                refforBody.AddTransform(canonicalMethodBody);
-                refforBody.DigestMethod = "http://www.w3.org/2001/04/xmlenc#sha256";
-                signedXml.AddReference(refforBody);
+                bodyReference.AddTransform(canonicalMethodBody);
+                bodyReference.DigestMethod = "http://www.w3.org/2001/04/xmlenc#sha256";
+                signedXml.AddReference(bodyReference);
 
                 //Calculate signature
                 signedXml.ComputeSignature();
@@ -2161,10 +2161,10 @@ namespace Dalrodex.BankConnect.Communication
                 }
 
                 // Append signature to security tag in document
-                encrypted.DocumentElement.GetElementsByTagName("wsse:Security")[0].PrependChild(encrypted.ImportNode(xmlSignature, true));
+                document.DocumentElement.GetElementsByTagName("wsse:Security")[0].PrependChild(document.ImportNode(xmlSignature, true));
 
                 // Then finally append the keyinfo
-                encrypted.DocumentElement.GetElementsByTagName("wsse:Security")[0].PrependChild(n);
+                document.DocumentElement.GetElementsByTagName("wsse:Security")[0].PrependChild(binarySecurityToken);
             }
             catch (Exception)
             {
@@ -2208,12 +2208,12 @@ namespace Dalrodex.BankConnect.Communication
                 signedXml.AddReference(reference);
 
                 //Include keyinfo for certificate in signed xml (X509Data only)
-                KeyInfo from = new KeyInfo();
-                KeyInfoX509Data l = new KeyInfoX509Data(signCert);
-                l.AddSubjectName(signCert.Subject);
-                from.AddClause(l);
+                KeyInfo keyInfo = new KeyInfo();
+                KeyInfoX509Data x509Data = new KeyInfoX509Data(signCert);
+                x509Data.AddSubjectName(signCert.Subject);
+                keyInfo.AddClause(x509Data);
 
-                signedXml.KeyInfo = from;
+                signedXml.KeyInfo = keyInfo;
 
                 //Calculate signature
                 signedXml.ComputeSignature();
@@ -2245,17 +2245,17 @@ namespace Dalrodex.BankConnect.Communication
             {
                 //It fails with standard sha1. Before X509 standard this worked fine though.
                 //sha256WithRSAEncryption
-                KeyUsage u = new KeyUsage(KeyUsage.KeyEncipherment | KeyUsage.KeyCertSign);
+                KeyUsage keyUsage = new KeyUsage(KeyUsage.KeyEncipherment | KeyUsage.KeyCertSign);
                 X509ExtensionsGenerator extensionGenerator = new X509ExtensionsGenerator();
-                extensionGenerator.AddExtension(X509Extensions.KeyUsage, true, u);
+                extensionGenerator.AddExtension(X509Extensions.KeyUsage, true, keyUsage);
 
                 // The key-usage extension is placed in a PKCS#10 attribute. The request is signed
                 // with SHA-256 with RSA.
-                AttributeX509 a = new AttributeX509(PkcsObjectIdentifiers.Sha256WithRsaEncryption, new DerSet(extensionGenerator.Generate()));
-                Pkcs10CertificationRequest kpGen = new Pkcs10CertificationRequest(PkcsObjectIdentifiers.Sha256WithRsaEncryption.Id,
-                            subject, publicKey, new DerSet(a), privateKey);
+                AttributeX509 attribute = new AttributeX509(PkcsObjectIdentifiers.Sha256WithRsaEncryption, new DerSet(extensionGenerator.Generate()));
+                Pkcs10CertificationRequest request = new Pkcs10CertificationRequest(PkcsObjectIdentifiers.Sha256WithRsaEncryption.Id,
+                            subject, publicKey, new DerSet(attribute), privateKey);
 
-                return kpGen.GetEncoded();
+                return request.GetEncoded();
             }
             catch (Exception)
             {
@@ -2273,11 +2273,11 @@ namespace Dalrodex.BankConnect.Communication
             try
             {
                 MemoryStream ms = new MemoryStream();
-                Stream s = new GZipStream(ms, CompressionMode.Compress);
-                s.Write(bytData, 0, bytData.Length);
+                Stream gzip = new GZipStream(ms, CompressionMode.Compress);
+                gzip.Write(bytData, 0, bytData.Length);
                 // The gzip stream must be closed before ToArray, so that the final block and
                 // trailer are flushed into the memory stream.
-                s.Close();
+                gzip.Close();
                 byte[] compressedData = (byte[])ms.ToArray();
                 return compressedData;
             }
