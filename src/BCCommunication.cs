@@ -63,8 +63,7 @@ namespace Dalrodex.BankConnect.Communication
             MSXML2.DOMDocument30 certificatesCom = (MSXML2.DOMDocument30)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("F5078F32-C551-11D3-89B9-0000F81FE221")));
 
 
-            XmlDocument certificatesNet = new XmlDocument();
-            certificatesNet = GetBankCertificate(creationTime, endToEndMessageId, erpSystem,
+            XmlDocument certificatesNet = GetBankCertificate(creationTime, endToEndMessageId, erpSystem,
                                                  erpVersion, countryCode, mainRegistrationNumber,
                                                  functionIdentification);
 
@@ -93,11 +92,10 @@ namespace Dalrodex.BankConnect.Communication
                                                                string functionIdentification, string activationCode, string password)
         {
             XmlDocument certificatesNet = new XmlDocument();
-            XmlDocument customerCertNet = new XmlDocument();
             MSXML2.DOMDocument30 customerCertCom = (MSXML2.DOMDocument30)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("F5078F32-C551-11D3-89B9-0000F81FE221")));
 
             certificatesNet.LoadXml(certificates.xml);
-            customerCertNet = GetCustomerCertificate(certificatesNet, creationTime, endToEndMessageId, erpSystem, erpVersion, countryCode, mainRegistrationNumber, functionIdentification, activationCode, password);
+            XmlDocument customerCertNet = GetCustomerCertificate(certificatesNet, creationTime, endToEndMessageId, erpSystem, erpVersion, countryCode, mainRegistrationNumber, functionIdentification, activationCode, password);
             // The .NET document is copied back into the caller's DOM, because the certificates may
             // have been replaced while the bank certificate was checked.
             certificates.loadXML(certificatesNet.OuterXml);
@@ -127,8 +125,7 @@ namespace Dalrodex.BankConnect.Communication
         {
             XmlDocument certificatesNet = new XmlDocument();
             certificatesNet.LoadXml(certificates.xml);
-            XmlDocument renewedCertificateNet = new XmlDocument();
-            renewedCertificateNet = RenewCertificate(ref certificatesNet, format, creationTime, endToEndMessageId, erpSystem,
+            XmlDocument renewedCertificateNet = RenewCertificate(ref certificatesNet, format, creationTime, endToEndMessageId, erpSystem,
                                                  erpVersion, countryCode, mainRegistrationNumber, functionIdentification,
                                                  password);
             certificates.loadXML(certificatesNet.OuterXml);
@@ -159,11 +156,10 @@ namespace Dalrodex.BankConnect.Communication
         {
             XmlDocument certificatesNet = new XmlDocument();
             XmlDocument paymentNet = new XmlDocument();
-            XmlDocument transferResponseNet = new XmlDocument();
 
             certificatesNet.LoadXml(certificates.xml);
             paymentNet.LoadXml(payment.xml);
-            transferResponseNet = TransferPayment(ref certificatesNet, paymentNet, format, creationTime, endToEndMessageId,
+            XmlDocument transferResponseNet = TransferPayment(ref certificatesNet, paymentNet, format, creationTime, endToEndMessageId,
                                                   erpSystem, erpVersion, countryCode, mainRegistrationNumber, functionIdentification);
 
             MSXML2.DOMDocument30 transferResponseCom = (MSXML2.DOMDocument30)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("F5078F32-C551-11D3-89B9-0000F81FE221")));
@@ -375,8 +371,7 @@ namespace Dalrodex.BankConnect.Communication
                 getBankCertificate getBankCertificate = new getBankCertificate();
                 var certResponse = client.getBankCertificate(ref tech, ref header, getBankCertificate);
 
-                string base64EncodedData = Convert.ToBase64String(certResponse.corporateMessage.content);
-                string certString = Encoding.UTF8.GetString(Convert.FromBase64String(base64EncodedData));
+                string certString = Encoding.UTF8.GetString(certResponse.corporateMessage.content);
 
                 // Regex to make sure all certificats are put in the store
                 string regex = "-{5}BEGIN CERTIFICATE-{5}\\s+([^-]+)-{5}END CERTIFICATE-{5}";
@@ -441,7 +436,6 @@ namespace Dalrodex.BankConnect.Communication
             {
                 X509Certificate2 bankCer = null;
                 X509Certificate2 custCer = null;
-                X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
 
                 string bankCentral = string.Empty;
 
@@ -586,14 +580,14 @@ namespace Dalrodex.BankConnect.Communication
                             }
 
                             // The generated private key is imported into a new machine-store key
-                            // container with a random name and KeyNumber 1 (exchange key), so that
+                            // container with a random name as an exchange key, so that
                             // it is usable both for decrypting and signing. The container outlives
                             // this process, so each activation or renewal leaves one behind.
                             RSACryptoServiceProvider rsa = new RSACryptoServiceProvider(new CspParameters()
                             {
                                 // Generate random container name and set machine store flag
                                 KeyContainerName = Guid.NewGuid().ToString(),
-                                KeyNumber = 1,
+                                KeyNumber = (int)KeyNumber.Exchange,
                                 Flags = CspProviderFlags.UseMachineKeyStore
                             });
                             // The BouncyCastle private key must be a CRT key for this conversion,
@@ -654,7 +648,6 @@ namespace Dalrodex.BankConnect.Communication
         {
             X509Certificate2 bankCer = null;
             X509Certificate2 custCer = null;
-            X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
 
             string bankCentral = string.Empty;
 
@@ -722,7 +715,7 @@ namespace Dalrodex.BankConnect.Communication
                 // from the constructor or from GetCipherCert.
                 if (cipherCert != null)
                 {
-                    store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
+                    X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
                     string decryptedString = GetDecryptedString(store, cipherCert, xmlElementResponse, xmlDocResponse);
                     store.Close();
 
@@ -781,7 +774,7 @@ namespace Dalrodex.BankConnect.Communication
                         {
                             // Generate random container name and set machine store flag
                             KeyContainerName = Guid.NewGuid().ToString(),
-                            KeyNumber = 1,
+                            KeyNumber = (int)KeyNumber.Exchange,
                             Flags = CspProviderFlags.UseMachineKeyStore
                         });
                         rsa.ImportParameters(Org.BouncyCastle.Security.DotNetUtilities.ToRSAParameters(pair.Private as Org.BouncyCastle.Crypto.Parameters.RsaPrivateCrtKeyParameters));
@@ -830,7 +823,6 @@ namespace Dalrodex.BankConnect.Communication
         {
             try
             {
-                X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
                 X509Certificate2 bankCer = null;
                 X509Certificate2 custCer = null;
                 string bankCentral = string.Empty;
@@ -893,7 +885,7 @@ namespace Dalrodex.BankConnect.Communication
 
                     if (cipherCert != null)
                     {
-                        store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
+                        X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
                         string decryptedString = GetDecryptedString(store, cipherCert, xmlElementResponse, xmlDocResponse);
                         store.Close();
 
@@ -1044,8 +1036,6 @@ namespace Dalrodex.BankConnect.Communication
                         return CreateErrorMessage_NET(soapFault.InnerText, null);
                     };
 
-                    XmlNodeList signatureListResponse = xmlDocResponse.SelectNodes(".//*[contains(name(),'Signature')]");
-
                     //Time to add RSA-SHA256 in the DotNet
                     CryptoConfig.AddAlgorithm(typeof(System.Deployment.Internal.CodeSigning.RSAPKCS1SHA256SignatureDescription), "http://www.w3.org/2001/04/xmldsig-more#rsa-sha256");
 
@@ -1077,14 +1067,11 @@ namespace Dalrodex.BankConnect.Communication
                             XmlDocument decryptedResponse = new XmlDocument();
                             decryptedResponse.LoadXml(decryptedString);
 
-                            XmlNodeList signatureListResponse2 = decryptedResponse.SelectNodes(".//*[contains(name(),'Signature')]");
-
-                            //Time to add RSA-SHA256 in the DotNet
-                            CryptoConfig.AddAlgorithm(typeof(System.Deployment.Internal.CodeSigning.RSAPKCS1SHA256SignatureDescription), "http://www.w3.org/2001/04/xmldsig-more#rsa-sha256");
+                            XmlNodeList signatureListResponse = decryptedResponse.SelectNodes(".//*[contains(name(),'Signature')]");
 
                             //Verify signature for request
                             SignedXmlWithId signedXml = new SignedXmlWithId(decryptedResponse);
-                            signedXml.LoadXml((XmlElement)signatureListResponse2[0]);
+                            signedXml.LoadXml((XmlElement)signatureListResponse[0]);
 
                             if (!signedXml.CheckSignature(bankCer.PublicKey.Key))
                             {
@@ -2198,7 +2185,6 @@ namespace Dalrodex.BankConnect.Communication
                     SignedInfo = { CanonicalizationMethod = SignedXml.XmlDsigExcC14NTransformUrl }
                 };
 
-                XmlDsigExcC14NTransform canonicalMethod = (XmlDsigExcC14NTransform)signedXml.SignedInfo.CanonicalizationMethodObject;
                 signedXml.SignedInfo.SignatureMethod = "http://www.w3.org/2001/04/xmldsig-more#rsa-sha256";
 
                 Reference reference = new Reference { Uri = "#" + toSignId };
@@ -2278,7 +2264,7 @@ namespace Dalrodex.BankConnect.Communication
                 // The gzip stream must be closed before ToArray, so that the final block and
                 // trailer are flushed into the memory stream.
                 gzip.Close();
-                byte[] compressedData = (byte[])ms.ToArray();
+                byte[] compressedData = ms.ToArray();
                 return compressedData;
             }
             catch (Exception)
