@@ -12,7 +12,7 @@ using System.ServiceModel.Security;
 using System.IdentityModel.Tokens;
 using System.ServiceModel.Description;
 
-// .NET Crypog
+// .NET Cryptography
 using System.Security.Cryptography;
 using System.Security.Cryptography.Xml;
 using System.Security.Cryptography.X509Certificates;
@@ -1393,7 +1393,7 @@ namespace Dalrodex.BankConnect.Communication
                 bankCentral = GetBankCentralName(certificates);
             }
 
-            // Get certificates from the store to it throws the correct error code
+            // Get certificates from the store so it throws the correct error code
             X509Store storeMy = new X509Store(StoreName.My, StoreLocation.CurrentUser);
             storeMy.Open(OpenFlags.ReadWrite);
             // A copy of the collection is taken while the store is open, so that it stays usable
@@ -1433,7 +1433,7 @@ namespace Dalrodex.BankConnect.Communication
                 return CreateErrorMessage_NET("2", null);
             }
 
-            // Bank cert requires a sertup date set on it, so a check for it is more luable
+            // The bank certificate is fetched again when it is close to expiry
             CheckBankCertificate(ref certificates, bankCer, erpSystem, erpVersion, countryCode,
                                 mainRegistrationNumber, functionIdentification);
 
@@ -1534,7 +1534,7 @@ namespace Dalrodex.BankConnect.Communication
         /// <para>      serviceHeader</para>
         /// <para>      technicalAddress</para>
         /// <para>  soap:Body</para>
-        /// <para>      xemc:EncryptedData</para>
+        /// <para>      xenc:EncryptedData</para>
         /// </summary>
         /// <param name="encryptCert">Cert used for encrypting</param>
         /// <param name="signCert">Cert used for signing</param>
@@ -1715,7 +1715,7 @@ namespace Dalrodex.BankConnect.Communication
             envelopeEle.AppendChild(soapBody);
             header_body.AppendChild(envelopeEle);
 
-            // Include <? xml versio=".. at top if needed
+            // Include <?xml version=".. at top if needed
             header_body.InsertBefore(xmldecl, header_body.DocumentElement);
 
             //Sign the entire document
@@ -1837,7 +1837,7 @@ namespace Dalrodex.BankConnect.Communication
         /// <para>      serviceHeader</para>
         /// <para>      technicalAddress</para>
         /// <para>  soap:Body</para>
-        /// <para>      xemc:EncryptedData</para>
+        /// <para>      xenc:EncryptedData</para>
         /// </summary>
         /// <param name="encryptCert">Cert used for encrypting</param>
         /// <param name="signCert">Cert used for signing</param>
@@ -1971,7 +1971,6 @@ namespace Dalrodex.BankConnect.Communication
                 keyId.Attributes.Append(encodingAtt);
                 security.AppendChild(keyId);
 
-                // Insert encrytedkey from
                 // Handle encryptkey
                 XmlNode encryptedKeyNode = xmlHeaderBody.GetElementsByTagName("EncryptedKey")[0];
                 XmlElement importedKey = (XmlElement)transferDocument.ImportNode(encryptedKeyNode, true);
@@ -2019,7 +2018,7 @@ namespace Dalrodex.BankConnect.Communication
                 envelopeEle.AppendChild(soapBody);
                 transferDocument.AppendChild(envelopeEle);
 
-                // Include <? xml versio=".. at top if needed
+                // Include <?xml version=".. at top if needed
                 transferDocument.InsertBefore(xmldecl, transferDocument.DocumentElement);
 
                 //Sign the entire document
@@ -2525,7 +2524,7 @@ namespace Dalrodex.BankConnect.Communication
                 envelopeEle.AppendChild(soapBody);
                 header_body.AppendChild(envelopeEle);
 
-                // Include <? xml versio=".. at top if needed
+                // Include <?xml version=".. at top if needed
                 header_body.InsertBefore(xmldecl, header_body.DocumentElement);
 
                 return header_body;
