@@ -545,8 +545,8 @@ namespace Dalrodex.BankConnect.Communication
                         // nothing is stored.
                         if (signedXml.CheckSignature(bankCer.PublicKey.Key))
                         {
-                            XmlElement corporateMessage = (XmlElement)((XmlElement)xmlDocResponse.SelectNodes(".//*[contains(name(),'corporateMessage')]")[0]).SelectNodes(".//*[contains(name(),'content')]")[0];
-                            string certString = Encoding.UTF8.GetString(Convert.FromBase64String(corporateMessage.InnerText));
+                            XmlElement contentElement = (XmlElement)((XmlElement)xmlDocResponse.SelectNodes(".//*[contains(name(),'corporateMessage')]")[0]).SelectNodes(".//*[contains(name(),'content')]")[0];
+                            string certString = Encoding.UTF8.GetString(Convert.FromBase64String(contentElement.InnerText));
 
                             // Regex to make sure all certificats are put in the store
                             string regex = "-{5}BEGIN CERTIFICATE-{5}\\s+([^-]+)-{5}END CERTIFICATE-{5}";
@@ -574,7 +574,7 @@ namespace Dalrodex.BankConnect.Communication
                             else
                             {
                                 custCer = new X509Certificate2(
-                                                Convert.FromBase64String(corporateMessage.InnerText),
+                                                Convert.FromBase64String(contentElement.InnerText),
                                                 password,
                                                 X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
                             }
@@ -746,8 +746,8 @@ namespace Dalrodex.BankConnect.Communication
                             return CreateErrorMessage_NET("5", null);
                         }
 
-                        XmlElement corporateMessage = (XmlElement)((XmlElement)renewResponse.SelectNodes(".//*[contains(name(),'corporateMessage')]")[0]).SelectNodes(".//*[contains(name(),'content')]")[0];
-                        string certString = Encoding.UTF8.GetString(Convert.FromBase64String(corporateMessage.InnerText));
+                        XmlElement contentElement = (XmlElement)((XmlElement)renewResponse.SelectNodes(".//*[contains(name(),'corporateMessage')]")[0]).SelectNodes(".//*[contains(name(),'content')]")[0];
+                        string certString = Encoding.UTF8.GetString(Convert.FromBase64String(contentElement.InnerText));
 
                         // Regex to make sure all certificats are put in the store
                         string regex = "-{5}BEGIN CERTIFICATE-{5}\\s+([^-]+)-{5}END CERTIFICATE-{5}";
@@ -765,7 +765,7 @@ namespace Dalrodex.BankConnect.Communication
                         else
                         {
                             custCer = new X509Certificate2(
-                                            Convert.FromBase64String(corporateMessage.InnerText),
+                                            Convert.FromBase64String(contentElement.InnerText),
                                             password,
                                             X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
                         }
@@ -1093,14 +1093,14 @@ namespace Dalrodex.BankConnect.Communication
                             bool compress = Convert.ToBoolean(Convert.ToInt32(compressed.InnerText));
                             string statusResponse = string.Empty;
 
-                            XmlElement corporateMessage = (XmlElement)result.SelectNodes(".//*[contains(name(),'content')]")[0];
-                            if (corporateMessage != null)
+                            XmlElement contentElement = (XmlElement)result.SelectNodes(".//*[contains(name(),'content')]")[0];
+                            if (contentElement != null)
                             {
                                 if (compress)
                                 {
                                     // Compressed content is base64 of gzip data, the same form
                                     // Compress produces for outgoing payments.
-                                    statusResponse = Encoding.UTF8.GetString(DeCompress(Convert.FromBase64String(corporateMessage.InnerText)));
+                                    statusResponse = Encoding.UTF8.GetString(DeCompress(Convert.FromBase64String(contentElement.InnerText)));
                                     if (string.IsNullOrEmpty(statusResponse))
                                     {
                                         XmlElement message = statusReturn.CreateElement("message");
@@ -1118,7 +1118,7 @@ namespace Dalrodex.BankConnect.Communication
                                 }
                                 else
                                 {
-                                    statusResponse = Encoding.UTF8.GetString(Convert.FromBase64String(corporateMessage.InnerText));
+                                    statusResponse = Encoding.UTF8.GetString(Convert.FromBase64String(contentElement.InnerText));
                                     if (!string.IsNullOrEmpty(statusResponse))
                                     {
                                         statusReturn.LoadXml(statusResponse);
@@ -2085,25 +2085,25 @@ namespace Dalrodex.BankConnect.Communication
                 xmlWriter.Flush();
                 stream.Position = 0;
 
-                XmlDocument xmlStream = new XmlDocument();
-                xmlStream.Load(stream);
+                XmlDocument tokenReferenceXml = new XmlDocument();
+                tokenReferenceXml.Load(stream);
                 // The serializer writes its own "o" prefix declaration. It is removed so the
                 // reference element uses the wsse prefix of the enclosing Security header, and it
                 // is given a wsu:Id of its own.
-                xmlStream.DocumentElement.RemoveAttribute("xmlns:o", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd");
-                xmlStream.DocumentElement.SetAttribute("Id", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd", "STR-" + Guid.NewGuid().ToString());
-                XmlAttribute attributeForX509Data = xmlStream.CreateAttribute("ValueType");
+                tokenReferenceXml.DocumentElement.RemoveAttribute("xmlns:o", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd");
+                tokenReferenceXml.DocumentElement.SetAttribute("Id", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd", "STR-" + Guid.NewGuid().ToString());
+                XmlAttribute attributeForX509Data = tokenReferenceXml.CreateAttribute("ValueType");
                 attributeForX509Data.InnerText = "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509v3";
                 // This addresses the first child of the second top-level node, which assumes the
                 // writer emitted an XML declaration followed by the SecurityTokenReference with
                 // the Reference as its first child. If the serializer output changes shape, this
                 // indexing breaks.
-                xmlStream.ChildNodes[1].ChildNodes[0].Attributes.Append(attributeForX509Data);
-                attributeForX509Data = xmlStream.CreateAttribute("URI");
+                tokenReferenceXml.ChildNodes[1].ChildNodes[0].Attributes.Append(attributeForX509Data);
+                attributeForX509Data = tokenReferenceXml.CreateAttribute("URI");
                 attributeForX509Data.InnerText = "#" + tokenId;
-                xmlStream.ChildNodes[1].ChildNodes[0].Attributes.Append(attributeForX509Data);
+                tokenReferenceXml.ChildNodes[1].ChildNodes[0].Attributes.Append(attributeForX509Data);
                 KeyInfoNode keyInfoNode = new KeyInfoNode();
-                keyInfoNode.LoadXml(xmlStream.DocumentElement);
+                keyInfoNode.LoadXml(tokenReferenceXml.DocumentElement);
                 keyInfo.AddClause(keyInfoNode);
 
                 signedXml.KeyInfo = keyInfo;
